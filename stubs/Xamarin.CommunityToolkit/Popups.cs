@@ -1,0 +1,76 @@
+// Stand-in for Xamarin.CommunityToolkit (not served here): Popup<T>, ShowPopupAsync and
+// DisplaySnackBarAsync. A popup is shown as a modal page, so the modal stack lists it.
+using System;
+using System.Threading.Tasks;
+using Xamarin.CommunityToolkit.UI.Views;
+using Xamarin.Forms;
+
+namespace Xamarin.CommunityToolkit.UI.Views
+{
+    /// <summary>
+    /// A page pushed modally by ShowPopupAsync and popped by Dismiss, which hands its result to
+    /// the caller. Back dismisses it with the default result only when IsLightDismissEnabled.
+    /// </summary>
+    public class Popup<T> : ContentPage
+    {
+        internal INavigation ShownOn;
+        internal TaskCompletionSource<T> Result;
+
+        public Size Size { get; set; }
+
+        public bool IsLightDismissEnabled { get; set; } = true;
+
+        public async void Dismiss(T result)
+        {
+            // A second Dismiss (a double tap) must not pop another page.
+            var pending = Result;
+            if (pending == null)
+                return;
+            Result = null;
+
+            await ShownOn.PopModalAsync();
+            pending.SetResult(result);
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            if (IsLightDismissEnabled)
+                Dismiss(default);
+            return true;
+        }
+    }
+}
+
+namespace Xamarin.CommunityToolkit.Extensions
+{
+    public static class NavigationExtensions
+    {
+        /// <summary>
+        /// Pushes the popup as a modal page and waits for the result given to Dismiss.
+        /// </summary>
+        public static async Task<T> ShowPopupAsync<T>(this INavigation navigation, Popup<T> popup)
+        {
+            var result = popup.Result = new TaskCompletionSource<T>();
+            popup.ShownOn = navigation;
+            await navigation.PushModalAsync(popup);
+            return await result.Task;
+        }
+    }
+
+    public static class SnackBarExtensions
+    {
+        /// <summary>
+        /// Shows the message as an alert of the page, with the action text as its accept button,
+        /// and runs the action when it is accepted. The alert stays until answered, whatever the
+        /// duration. Returns whether the action was taken.
+        /// </summary>
+        public static async Task<bool> DisplaySnackBarAsync(this Page page, string message, string actionButtonText, Func<Task> action, TimeSpan? duration = null)
+        {
+            if (!await page.DisplayAlert(null, message, actionButtonText, "Close"))
+                return false;
+
+            await action();
+            return true;
+        }
+    }
+}
