@@ -124,7 +124,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
 
         private async Task OnQaCommand()
         {
-            await Shell.Current.GoToAsync($"{nameof(Views.Assignments.QAPage)}");
+            await Shell.Current.GoToAsync($"{nameof(Views.Shared.QAPage)}");
         }
 
         private async Task OnMailCommand()

@@ -1,10 +1,10 @@
-using Pelsalio.Logistics.Apps.PickUp.Helpers.Mappers;
 using Pelsalio.Logistics.Apps.PickUp.Helpers.Notifications;
 using Pelsalio.Logistics.Apps.PickUp.Helpers.Preferences;
 using Pelsalio.Logistics.Apps.PickUp.Models;
 using Pelsalio.Logistics.Apps.PickUp.Resources.Languages;
 using Pelsalio.Logistics.Apps.PickUp.Services.Assignments;
 using Pelsalio.Logistics.Apps.PickUp.ViewModels.Shared;
+using Pelsalio.Logistics.Apps.PickUp.Views;
 using Pelsalio.Logistics.Apps.PickUp.Views.Assignments;
 using Microsoft.AppCenter.Crashes;
 using System;
@@ -209,7 +209,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
                 var assignmentGroup = new List<AssignmentItemViewModel>();
                 foreach (var assignment in group)
                 {
-                    var assignmentViewModel = AssignmentMappers.MapAssignmentToViewModel(assignment);
+                    var assignmentViewModel = AssignmentsViewModel.MapAssignmentToViewModel(assignment);
                     assignmentGroup.Add(assignmentViewModel);
                 }
 

@@ -1,7 +1,5 @@
 using Pelsalio.Logistics.Apps.PickUp.Helpers.Enums;
-using Pelsalio.Logistics.Apps.PickUp.Helpers.Validation;
 using Pelsalio.Logistics.Apps.PickUp.Services.Users;
-using Pelsalio.Logistics.Apps.PickUp.Validators;
 using Pelsalio.Logistics.Apps.PickUp.ViewModels.Shared;
 using System.Threading.Tasks;
 using System.Windows.Input;

@@ -1,6 +1,5 @@
 using Pelsalio.Logistics.Apps.PickUp.Helpers.Storage;
 using Pelsalio.Logistics.Apps.PickUp.Services.Login;
-using Pelsalio.Logistics.Apps.PickUp.Validators;
 using Pelsalio.Logistics.Apps.PickUp.ViewModels.Shared;
 using System.Threading.Tasks;
 using System.Windows.Input;

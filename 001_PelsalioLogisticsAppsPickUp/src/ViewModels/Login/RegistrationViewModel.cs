@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
-using Pelsalio.Logistics.Apps.PickUp.Helpers.Converters.Strings;
 using Pelsalio.Logistics.Apps.PickUp.Helpers.Enums;
 using Pelsalio.Logistics.Apps.PickUp.Helpers.Notifications;
 using Pelsalio.Logistics.Apps.PickUp.Resources.Languages;

@@ -1,5 +1,6 @@
 using Pelsalio.Logistics.Apps.PickUp.Controls;
 using Pelsalio.Logistics.Apps.PickUp.Helpers.Converters;
+using Pelsalio.Logistics.Apps.PickUp.ViewModels.Profile;
 using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
@@ -7,7 +8,11 @@ using Xamarin.Forms.Xaml;
 
 namespace Pelsalio.Logistics.Apps.PickUp.Views.Profile
 {
+    /// <summary>
+    /// Auto Generated Class.
+    /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
+    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/Profile/ChangePasswordPage.xaml")]
     public partial class ChangePasswordPage : ContentPage
     {
         private CustomPasswordEntry NewPasswordEntry;
@@ -19,6 +24,8 @@ namespace Pelsalio.Logistics.Apps.PickUp.Views.Profile
         public ChangePasswordPage()
         {
             InitializeComponent();
+
+            BindingContext = new ChangePasswordViewModel();
         }
 
         private void InitializeComponent()
@@ -224,6 +231,18 @@ namespace Pelsalio.Logistics.Apps.PickUp.Views.Profile
         private static BindingBase Translate(string key)
         {
             return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
+        }
+
+        private void __InitComponentRuntime()
+        {
+            // Load the XAML first, because the named elements only enter this page's name
+            // scope once it is loaded. Run before it, both lookups below would leave the
+            // fields null.
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(global::Pelsalio.Logistics.Apps.PickUp.Views.Profile.ChangePasswordPage));
+            // The string must match the x:Name in ChangePasswordPage.xaml, or the field stays
+            // null.
+            this.NewPasswordEntry = this.FindByName<global::Pelsalio.Logistics.Apps.PickUp.Controls.CustomPasswordEntry>("NewPasswordEntry");
+            this.MultiValidation = this.FindByName<global::Xamarin.CommunityToolkit.Behaviors.MultiValidationBehavior>("MultiValidation");
         }
     }
 }

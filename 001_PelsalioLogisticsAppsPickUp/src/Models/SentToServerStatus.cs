@@ -1,0 +1,9 @@
+namespace Pelsalio.Logistics.Apps.PickUp.Models
+{
+    public enum SentToServerStatus
+    {
+        Local,
+        NotSentToServer,
+        SentToServer
+    }
+}

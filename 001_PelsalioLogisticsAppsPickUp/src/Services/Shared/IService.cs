@@ -1,0 +1,6 @@
+namespace Pelsalio.Logistics.Apps.PickUp.Services.Shared
+{
+    public interface IService
+    {
+    }
+}
