@@ -8,6 +8,9 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Pelsalio.Logistics.Apps.PickUp.Controls;
+using Rect = Android.Graphics.Rect;
+
+[assembly: ExportRenderer(typeof(BarcodeEntry), typeof(Pelsalio.Logistics.Apps.PickUp.Droid.Renderers.BarcodeEntryRenderer))]
 
 namespace Pelsalio.Logistics.Apps.PickUp.Droid.Renderers
 {

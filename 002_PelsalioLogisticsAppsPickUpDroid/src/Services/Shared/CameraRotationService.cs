@@ -3,6 +3,8 @@ using Android.Hardware.Camera2;
 using Pelsalio.Logistics.Apps.PickUp.Services.Shared;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pelsalio.Logistics.Apps.PickUp.Droid.Services.Shared.CameraRotationService))]
+
 namespace Pelsalio.Logistics.Apps.PickUp.Droid.Services.Shared
 {
     public class CameraRotationService : ICameraRotationService

@@ -4,6 +4,8 @@ using Pelsalio.Logistics.Apps.PickUp.Services.Shared;
 using System;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Pelsalio.Logistics.Apps.PickUp.Droid.Services.Sounds.SoundService))]
+
 namespace Pelsalio.Logistics.Apps.PickUp.Droid.Services.Sounds
 {
     public class SoundService : ISoundService
