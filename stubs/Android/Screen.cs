@@ -81,6 +81,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Performs one action, waits until idle and returns the screen (after a line telling what went wrong, if anything).</summary>
         public static string Do(string action)
         {
+            MainLoop.Ensure();
             var error = Invoke(() => Act(action.Trim()));
             WaitIdle();
             return (error == null ? "" : error + "\n") + Render();
