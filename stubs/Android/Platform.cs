@@ -189,9 +189,9 @@ namespace Xamarin.Forms.Platform.Android
             ShouldListenTo = source => source.Name == "System.Net.Http",
             Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
             ActivityStarted = _ => Interlocked.Increment(ref _httpCalls),
-            ActivityStopped = _ => Interlocked.Decrement(ref _httpCalls),
+            ActivityStopped = _ => { Touch(); Interlocked.Decrement(ref _httpCalls); },
         };
-        static int _httpCalls, _queued;
+        static int _httpCalls, _queued, _operations;
         static long _lastWork;
 
         public static Thread Thread { get; private set; }
@@ -229,12 +229,20 @@ namespace Xamarin.Forms.Platform.Android
 
         public static void Touch() => Interlocked.Exchange(ref _lastWork, Environment.TickCount64);
 
-        /// <summary>True when nothing is queued or running, no HTTP call is open and no work ran for <paramref name="quiet"/>.</summary>
-        public static bool IsQuiet(TimeSpan quiet) =>
-            Volatile.Read(ref _queued) == 0 && Volatile.Read(ref _httpCalls) == 0
+        /// <summary>True when nothing is queued or running, no HTTP call is open, no async void work of the app is
+        /// under way unless it waits for the user (<paramref name="waiting"/>), and no work ran for <paramref name="quiet"/>.</summary>
+        public static bool IsQuiet(TimeSpan quiet, bool waiting) =>
+            Volatile.Read(ref _queued) == 0 && Volatile.Read(ref _httpCalls) == 0 && (waiting || Volatile.Read(ref _operations) <= 0)
             && Environment.TickCount64 - Interlocked.Read(ref _lastWork) >= quiet.TotalMilliseconds;
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
+
+        /// <summary>Forgets the async void work of an app that was started before.</summary>
+        public static void ForgetOperations() => Interlocked.Exchange(ref _operations, 0);
+
+        public override void OperationStarted() => Interlocked.Increment(ref _operations);
+
+        public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
 
         public override void Send(SendOrPostCallback d, object state) => Invoke(() => { d(state); return 0; });
 

@@ -128,9 +128,10 @@ namespace Xamarin.Forms.Platform.Android
             while (Environment.TickCount64 < end)
             {
                 Thread.Sleep(20);
-                if (MainLoop.Invoke(() => { Draw(); return _changed; }, tick: true))
+                var (changed, waiting) = MainLoop.Invoke(() => { Draw(); return (_changed, Dialogs.Count > 0 || _main?.Navigation.ModalStack.Count > 0); }, tick: true);
+                if (changed)
                     MainLoop.Touch();
-                else if (MainLoop.IsQuiet(Quiet))
+                else if (MainLoop.IsQuiet(Quiet, waiting))
                     return;
             }
         }
@@ -138,6 +139,7 @@ namespace Xamarin.Forms.Platform.Android
         internal static void Attach(Application application)
         {
             Dialogs.Clear();
+            MainLoop.ForgetOperations();
             application.SendStart();
         }
 

@@ -16,7 +16,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
 
             var screen = _app.LogIn();
 
-            Assert.StartsWith("== //DayplanPage", screen);
+            Assert.True(screen.StartsWith("== //DayplanPage"), screen);
             Assert.Contains("Rema 1000 Grünerløkka", screen);
             Assert.Contains("0552 Oslo", screen);
             Assert.DoesNotContain("Coop Extra Moholt", screen);
