@@ -1,7 +1,8 @@
 // Stand-in for the Android display and touch screen: the text screen of the headless platform. After every
 // action it shows the Shell location, the page title and the page's visible elements, numbered where they can
-// be acted on, or the pending alert, action sheet or popup. Actions come one a line (see Help), from standard
-// input (Run) or from tests (Do); Do waits until the main thread is idle before it shows the screen again.
+// be acted on, or the pending alert, action sheet or popup (a snack bar shows below the page). Actions come one
+// a line (see Help), from standard input (Run) or from tests (Do); Do waits until the main thread is idle before
+// it shows the screen again.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,6 +47,7 @@ namespace Xamarin.Forms.Platform.Android
         const string Help = "actions: type N TEXT | tap N | pick N CHOICE | toggle N | refresh | back | scan CODE | net off | net on | quit";
 
         static readonly List<Dialog> Dialogs = new();
+        static readonly List<Dialog> Snacks = new();
         static readonly List<(string verb, string what, Action<string> act)> Actions = new();
         static readonly List<Element> Shown = new();
         static readonly ConditionalWeakTable<Entry, EntryRenderer> Renderers = new();
@@ -128,7 +130,7 @@ namespace Xamarin.Forms.Platform.Android
             while (Environment.TickCount64 < end)
             {
                 Thread.Sleep(20);
-                var (changed, waiting) = MainLoop.Invoke(() => { Draw(); return (_changed, Dialogs.Count > 0 || _main?.Navigation.ModalStack.Count > 0); }, tick: true);
+                var (changed, waiting) = MainLoop.Invoke(() => { Draw(); return (_changed, Dialogs.Count + Snacks.Count > 0 || _main?.Navigation.ModalStack.Count > 0); }, tick: true);
                 if (changed)
                     MainLoop.Touch();
                 else if (MainLoop.IsQuiet(Quiet, waiting))
@@ -139,6 +141,7 @@ namespace Xamarin.Forms.Platform.Android
         internal static void Attach(Application application)
         {
             Dialogs.Clear();
+            Snacks.Clear();
             MainLoop.ForgetOperations();
             application.SendStart();
         }
@@ -152,6 +155,8 @@ namespace Xamarin.Forms.Platform.Android
                 Dialogs.Add(new Dialog("alert", a.Title, a.Message, new[] { a.Accept, a.Cancel }, a.Cancel, b => a.SetResult(b != a.Cancel))));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(Dialogs, Page.ActionSheetSignalName, (_, a) =>
                 Dialogs.Add(new Dialog("choose", a.Title, null, new[] { a.Destruction }.Concat(a.Buttons).Concat(new[] { a.Cancel }), a.Cancel, a.SetResult)));
+            MessagingCenter.Subscribe<Page, AlertArguments>(Snacks, "SnackBar", (_, a) =>
+                Snacks.Add(new Dialog("snack", null, a.Message, new[] { a.Accept }, null, _ => a.SetResult(true))));
         }
 
         static string Act(string line)
@@ -243,6 +248,9 @@ namespace Xamarin.Forms.Platform.Android
             if (section?.CurrentItem is IShellContentController shown && page == shown.Page && Shell.GetTabBarIsVisible(page) && shell.CurrentItem.Items.Count > 1)
                 o.Add("tabs: " + string.Join("  ", shell.CurrentItem.Items.Select(s =>
                     Number("tap", s.Title, _ => ((IShellItemController)shell.CurrentItem).ProposeSection(s)) + s.Title + (s == section ? " *" : ""))));
+            // A snack bar sits below the page without blocking it, until its action is tapped.
+            if (Snacks.FirstOrDefault() is Dialog snack)
+                o.Add($"snack: {snack.Message} " + Number("tap", snack.Buttons[0], _ => { Snacks.Remove(snack); snack.Answer(null); }) + snack.Buttons[0]);
             return string.Join("\n", o);
         }
 

@@ -60,15 +60,15 @@ namespace Xamarin.CommunityToolkit.Extensions
     public static class SnackBarExtensions
     {
         /// <summary>
-        /// Shows the message as an alert of the page, with the action text as its accept button,
-        /// and runs the action when it is accepted. The alert stays until answered, whatever the
-        /// duration. Returns whether the action was taken.
+        /// Hands the message and action text to the screen (signal "SnackBar"), which shows it below
+        /// the page without blocking it, and runs the action when it is tapped. The bar stays until
+        /// then, whatever the duration.
         /// </summary>
         public static async Task<bool> DisplaySnackBarAsync(this Page page, string message, string actionButtonText, Func<Task> action, TimeSpan? duration = null)
         {
-            if (!await page.DisplayAlert(null, message, actionButtonText, "Close"))
-                return false;
-
+            var bar = new Xamarin.Forms.Internals.AlertArguments(null, message, actionButtonText, null);
+            MessagingCenter.Send(page, "SnackBar", bar);
+            await bar.Result.Task;
             await action();
             return true;
         }
