@@ -144,6 +144,8 @@ namespace Xamarin.Essentials
             NetworkAccess = access;
             ConnectivityChanged?.Invoke(null, new ConnectivityChangedEventArgs(access));
         }
+
+        internal static void ForgetHandlers() => ConnectivityChanged = null;
     }
 
     /// <summary>While the network is off, HTTP requests are sent to a proxy that is not there, so they fail as on a device without network.</summary>
@@ -250,6 +252,9 @@ namespace Xamarin.Essentials
         {
             CurrentActivity = activity;
             HttpClient.DefaultProxy = new NoNetworkProxy();
+            // Every start here (the launcher's, a test's) stands for a new process on a device, where no
+            // connectivity handler of an earlier start is left.
+            Connectivity.ForgetHandlers();
         }
 
         /// <summary>Permissions are granted at once here, so no request is ever waiting for this.</summary>
