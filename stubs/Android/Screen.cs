@@ -46,6 +46,7 @@ namespace Xamarin.Forms.Platform.Android
         const string Help = "actions: type N TEXT | tap N | pick N CHOICE | toggle N | refresh | back | scan CODE | net off | net on | quit";
 
         static readonly List<Dialog> Dialogs = new();
+        static readonly List<Page> Popups = new();
         static readonly List<(string verb, string what, Action<string> act)> Actions = new();
         static readonly List<Element> Shown = new();
         static readonly ConditionalWeakTable<Entry, EntryRenderer> Renderers = new();
@@ -128,7 +129,7 @@ namespace Xamarin.Forms.Platform.Android
             while (Environment.TickCount64 < end)
             {
                 Thread.Sleep(20);
-                var (changed, waiting) = MainLoop.Invoke(() => { Draw(); return (_changed, Dialogs.Count > 0 || _main?.Navigation.ModalStack.Count > 0); }, tick: true);
+                var (changed, waiting) = MainLoop.Invoke(() => { Draw(); return (_changed, Dialogs.Count + Popups.Count > 0 || _main?.Navigation.ModalStack.Count > 0); }, tick: true);
                 if (changed)
                     MainLoop.Touch();
                 else if (MainLoop.IsQuiet(Quiet, waiting))
@@ -139,6 +140,7 @@ namespace Xamarin.Forms.Platform.Android
         internal static void Attach(Application application)
         {
             Dialogs.Clear();
+            Popups.Clear();
             MainLoop.ForgetOperations();
             application.SendStart();
         }
@@ -152,6 +154,7 @@ namespace Xamarin.Forms.Platform.Android
                 Dialogs.Add(new Dialog("alert", a.Title, a.Message, new[] { a.Accept, a.Cancel }, a.Cancel, b => a.SetResult(b != a.Cancel))));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(Dialogs, Page.ActionSheetSignalName, (_, a) =>
                 Dialogs.Add(new Dialog("choose", a.Title, null, new[] { a.Destruction }.Concat(a.Buttons).Concat(new[] { a.Cancel }), a.Cancel, a.SetResult)));
+            MessagingCenter.Subscribe<Page, bool>(Popups, "Popup", (p, shown) => { if (shown) Popups.Add(p); else Popups.Remove(p); });
         }
 
         static string Act(string line)
@@ -178,7 +181,7 @@ namespace Xamarin.Forms.Platform.Android
                         return null;
                     case "back":
                         var main = Application.Current.MainPage;
-                        var modal = main.Navigation.ModalStack.LastOrDefault();
+                        var modal = Popups.LastOrDefault() ?? main.Navigation.ModalStack.LastOrDefault();
                         if (modal == null)
                             main.SendBackButtonPressed();
                         else if (!modal.SendBackButtonPressed())
@@ -227,7 +230,7 @@ namespace Xamarin.Forms.Platform.Android
                 content.GetOrCreateContent();
                 _changed = true;
             }
-            var page = main.Navigation.ModalStack.LastOrDefault() ?? shell?.CurrentPage ?? main;
+            var page = Popups.LastOrDefault() ?? main.Navigation.ModalStack.LastOrDefault() ?? shell?.CurrentPage ?? main;
             var o = new List<string> { $"== {shell?.CurrentState?.Location?.ToString() ?? page.GetType().Name}{(string.IsNullOrEmpty(page.Title) ? "" : " · " + page.Title)}" };
             if (Dialogs.FirstOrDefault() is Dialog dialog)
             {

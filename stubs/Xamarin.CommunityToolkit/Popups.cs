@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.CommunityToolkit (not served here): Popup<T>, ShowPopupAsync and
-// DisplaySnackBarAsync. A popup is shown as a modal page, so the modal stack lists it.
+// DisplaySnackBarAsync. As on a device, a popup lies over the page without navigating; the text screen
+// shows it (MessagingCenter "Popup": true when shown, false when dismissed).
 using System;
 using System.Threading.Tasks;
 using Xamarin.CommunityToolkit.UI.Views;
@@ -8,27 +9,26 @@ using Xamarin.Forms;
 namespace Xamarin.CommunityToolkit.UI.Views
 {
     /// <summary>
-    /// A page pushed modally by ShowPopupAsync and popped by Dismiss, which hands its result to
-    /// the caller. Back dismisses it with the default result only when IsLightDismissEnabled.
+    /// A page shown by ShowPopupAsync and closed by Dismiss, which hands its result to the
+    /// caller. Back dismisses it with the default result only when IsLightDismissEnabled.
     /// </summary>
     public class Popup<T> : ContentPage
     {
-        internal INavigation ShownOn;
         internal TaskCompletionSource<T> Result;
 
         public Size Size { get; set; }
 
         public bool IsLightDismissEnabled { get; set; } = true;
 
-        public async void Dismiss(T result)
+        public void Dismiss(T result)
         {
-            // A second Dismiss (a double tap) must not pop another page.
+            // A second Dismiss (a double tap) is ignored.
             var pending = Result;
             if (pending == null)
                 return;
             Result = null;
 
-            await ShownOn.PopModalAsync();
+            MessagingCenter.Send<Page, bool>(this, "Popup", false);
             pending.SetResult(result);
         }
 
@@ -46,13 +46,13 @@ namespace Xamarin.CommunityToolkit.Extensions
     public static class NavigationExtensions
     {
         /// <summary>
-        /// Pushes the popup as a modal page and waits for the result given to Dismiss.
+        /// Shows the popup over the current page and waits for the result given to Dismiss.
         /// </summary>
         public static async Task<T> ShowPopupAsync<T>(this INavigation navigation, Popup<T> popup)
         {
             var result = popup.Result = new TaskCompletionSource<T>();
-            popup.ShownOn = navigation;
-            await navigation.PushModalAsync(popup);
+            popup.Parent = Application.Current.MainPage;
+            MessagingCenter.Send<Page, bool>(popup, "Popup", true);
             return await result.Task;
         }
     }
