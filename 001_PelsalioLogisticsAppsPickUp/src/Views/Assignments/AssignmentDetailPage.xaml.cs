@@ -119,7 +119,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Views.Assignments
             // This button has no fixed text. Its caption comes entirely from ScannerButtonText.
             scan.SetBinding(Button.TextProperty, nameof(AssignmentDetailViewModel.ScannerButtonText));
 
-            var barcodeReader = new StackLayout { Children = { scan } };
+            var barcodeReader = new StackLayout { Children = { scanner } };
             // No converter is used, so BarcodeReader must be a bool.
             barcodeReader.SetBinding(VisualElement.IsVisibleProperty, nameof(AssignmentDetailViewModel.BarcodeReader));
 
@@ -154,7 +154,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Views.Assignments
                         phone,
                         email,
                         qa,
-                        scanner,
+                        scan,
                         barcodeReader,
                         addBags,
                         pickup
