@@ -36,11 +36,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
         #endregion
 
         #region Properties
-        /// <summary>
-        /// This has no setter, so it can only stay null here and its Execute call is always
-        /// skipped. The count is validated in code instead.
-        /// </summary>
-        public ICommand ForceNumberOfBagsWithoutBarcodeCommand { get; }
+        public ICommand ForceNumberOfBagsWithoutBarcodeCommand { get; set; }
 
         public ICommand ForceCommentValidateCommand { get; set; }
 
