@@ -224,11 +224,11 @@ namespace Pelsalio.Logistics.Apps.PickUp.Services.Assignments
 		/// </summary>
 		public async Task<Assignment> UpdateAssignmentAsync(string oldAssignmentId, string newAssignmentId, string comment = null)
 		{
-			var oldAssignment = await _localDatabaseService.GetAssignmentAsync(oldAssignmentId);
+			// Read through this service's GetAssignmentAsync, which adds the job's stored
+			// barcodes; the row alone holds none.
+			var oldAssignment = await GetAssignmentAsync(oldAssignmentId);
 			var newAssignment = await _localDatabaseService.GetAssignmentAsync(newAssignmentId);
 
-			// The barcodes come from the job row as read, with no separate barcode query. If none
-			// are loaded, the new job gets an empty list.
 			var barcodes = oldAssignment.Barcodes ?? new List<Barcode>();
 
 			if (barcodes != null && barcodes.Any())

@@ -261,9 +261,9 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
                 // offered a move instead.
                 if (HasInternet && (assignment.NumberOfBinsScanned > 0 || assignment.NumberOfBagsWithoutBarcode > 0) && assignment.Status != 2 && !(await _assignmentService.AssignmentExistsAsync(Id, false)))
                 {
-					// Gln and Comment still hold their previous values here, since they are only
-					// filled from the loaded assignment below.
-					if (await _assignmentService.PromptForMoveAsync(Id, Gln, Comment, "..", false))
+					// The store and comment come from the loaded assignment, since Gln and Comment
+					// are only filled below.
+					if (await _assignmentService.PromptForMoveAsync(Id, assignment.StoreNo, assignment.Comment, "..", false))
 						return;
                 }
 
