@@ -71,8 +71,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Services.Assignments
 			// takes the last 3 characters, so "AB0042" gives bag 42 only when the width is 4.
 			int prefixLength = barcodeRules.Max(p => (int?)p.EndBagnumber)?.ToString().Length ?? 0;
 			var barcodeBagNumberString = barcode[(barcode.Trim().Length - prefixLength)..];
-			// An all-zero suffix is left empty after TrimStart, and int.Parse then throws.
-			var bagNumber = int.Parse(barcodeBagNumberString.TrimStart('0'));
+			var bagNumber = int.Parse(barcodeBagNumberString);
 
 			return barcodeRules.Any(p => p.StartBagnumber <= bagNumber && p.EndBagnumber >= bagNumber);
 		}
