@@ -129,7 +129,7 @@ namespace Xamarin.Forms.Platform.Android
             while (Environment.TickCount64 < end)
             {
                 Thread.Sleep(20);
-                var (changed, waiting) = MainLoop.Invoke(() => { Draw(); return (_changed, Dialogs.Count + Popups.Count > 0 || _main?.Navigation.ModalStack.Count > 0); }, tick: true);
+                var (changed, waiting) = MainLoop.Invoke(() => { Draw(); return (_changed, Dialogs.Count + Popups.Count > 0); }, tick: true);
                 if (changed)
                     MainLoop.Touch();
                 else if (MainLoop.IsQuiet(Quiet, waiting))
