@@ -48,6 +48,7 @@ namespace Xamarin.Forms.Platform.Android
 
         static readonly List<Dialog> Dialogs = new();
         static readonly List<Dialog> Snacks = new();
+        static readonly List<Page> Popups = new();
         static readonly List<(string verb, string what, Action<string> act)> Actions = new();
         static readonly List<Element> Shown = new();
         static readonly ConditionalWeakTable<Entry, EntryRenderer> Renderers = new();
@@ -130,7 +131,7 @@ namespace Xamarin.Forms.Platform.Android
             while (Environment.TickCount64 < end)
             {
                 Thread.Sleep(20);
-                var (changed, waiting) = MainLoop.Invoke(() => { Draw(); return (_changed, Dialogs.Count + Snacks.Count > 0 || _main?.Navigation.ModalStack.Count > 0); }, tick: true);
+                var (changed, waiting) = MainLoop.Invoke(() => { Draw(); return (_changed, Dialogs.Count + Snacks.Count + Popups.Count > 0); }, tick: true);
                 if (changed)
                     MainLoop.Touch();
                 else if (MainLoop.IsQuiet(Quiet, waiting))
@@ -142,6 +143,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             Dialogs.Clear();
             Snacks.Clear();
+            Popups.Clear();
             MainLoop.ForgetOperations();
             application.SendStart();
         }
@@ -157,6 +159,7 @@ namespace Xamarin.Forms.Platform.Android
                 Dialogs.Add(new Dialog("choose", a.Title, null, new[] { a.Destruction }.Concat(a.Buttons).Concat(new[] { a.Cancel }), a.Cancel, a.SetResult)));
             MessagingCenter.Subscribe<Page, AlertArguments>(Snacks, "SnackBar", (_, a) =>
                 Snacks.Add(new Dialog("snack", null, a.Message, new[] { a.Accept }, null, _ => a.SetResult(true))));
+            MessagingCenter.Subscribe<Page, bool>(Popups, "Popup", (p, shown) => { if (shown) Popups.Add(p); else Popups.Remove(p); });
         }
 
         static string Act(string line)
@@ -183,7 +186,7 @@ namespace Xamarin.Forms.Platform.Android
                         return null;
                     case "back":
                         var main = Application.Current.MainPage;
-                        var modal = main.Navigation.ModalStack.LastOrDefault();
+                        var modal = Popups.LastOrDefault() ?? main.Navigation.ModalStack.LastOrDefault();
                         if (modal == null)
                             main.SendBackButtonPressed();
                         else if (!modal.SendBackButtonPressed())
@@ -232,7 +235,7 @@ namespace Xamarin.Forms.Platform.Android
                 content.GetOrCreateContent();
                 _changed = true;
             }
-            var page = main.Navigation.ModalStack.LastOrDefault() ?? shell?.CurrentPage ?? main;
+            var page = Popups.LastOrDefault() ?? main.Navigation.ModalStack.LastOrDefault() ?? shell?.CurrentPage ?? main;
             var o = new List<string> { $"== {shell?.CurrentState?.Location?.ToString() ?? page.GetType().Name}{(string.IsNullOrEmpty(page.Title) ? "" : " · " + page.Title)}" };
             if (Dialogs.FirstOrDefault() is Dialog dialog)
             {
