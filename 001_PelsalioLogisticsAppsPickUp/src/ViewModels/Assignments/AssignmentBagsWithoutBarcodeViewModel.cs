@@ -36,7 +36,11 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
         #endregion
 
         #region Properties
-        public ICommand ForceNumberOfBagsWithoutBarcodeCommand { get; set; }
+        /// <summary>
+        /// This has no setter, so it can only stay null here and its Execute call is always
+        /// skipped. The count is validated in code instead.
+        /// </summary>
+        public ICommand ForceNumberOfBagsWithoutBarcodeCommand { get; }
 
         public ICommand ForceCommentValidateCommand { get; set; }
 
