@@ -257,7 +257,6 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 catch (Exception e)
                 {
-                    Screen.Errors.Add(e);
                     Console.Error.WriteLine($"[error] {e}");
                 }
                 if (tick)

@@ -61,9 +61,6 @@ namespace Xamarin.Forms.Platform.Android
         public static TimeSpan Quiet { get; set; } = TimeSpan.FromMilliseconds(250);
         public static TimeSpan Cap { get; set; } = TimeSpan.FromSeconds(15);
 
-        /// <summary>Exceptions that escaped work on the main thread (an app on a device would have crashed).</summary>
-        public static List<Exception> Errors { get; } = new();
-
         /// <summary>The alert or action sheet waiting for an answer, if any.</summary>
         public static Dialog Pending => MainLoop.Invoke(() => Dialogs.FirstOrDefault(), tick: true);
 
