@@ -170,7 +170,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
 
         [Theory]
         [InlineData(1, 0, 23 * 60 + 59, "Assigned")]
-        [InlineData(1, 1, 0, "Assigned Future")]
+        [InlineData(1, 1, 0, "Future")]
         [InlineData(1, 1, 1, "Future")]
         [InlineData(1, -30, 0, "Assigned")]
         [InlineData(3, 30, 0, "Open")]
@@ -204,15 +204,15 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
         [InlineData(TabAssignmentStatusEnum.Future, SortOrderEnum.PickUpDateAscending, 0, "Pickup date: 10.03.2024 A,B")]
         [InlineData(TabAssignmentStatusEnum.Future, SortOrderEnum.PickUpDateDescending, 0, "Pickup date: 10.03.2024 B,A")]
         [InlineData(TabAssignmentStatusEnum.Assigned, SortOrderEnum.OrderDateAscending, 0, "Order date: 01.03.2024 A | Order date: 02.03.2024 C | Order date: 03.03.2024 B")]
-        [InlineData(TabAssignmentStatusEnum.Open, SortOrderEnum.PostalNumberAscending, 0, "Postal code: 0475 C | Postal code: 0552 A | Postal code: 7049 B")]
-        [InlineData(TabAssignmentStatusEnum.Open, SortOrderEnum.PostalNumberDescending, 2, "Postal code: 7049 B | Postal code: 0552 A")]
+        [InlineData(TabAssignmentStatusEnum.Open, SortOrderEnum.PostalNumberAscending, 0, "Postal code: 0475 C | Postal code: 0552 A | Postal code: 5003 B")]
+        [InlineData(TabAssignmentStatusEnum.Open, SortOrderEnum.PostalNumberDescending, 2, "Postal code: 5003 B | Postal code: 0552 A")]
         public void GroupingSortsByTheTabsOrderUpToMaxAssignments(TabAssignmentStatusEnum tab, SortOrderEnum? order, int max, string groups)
         {
             StartedInEnglish();
             var jobs = new[]
             {
                 new Assignment { Id = "A", PostalNo = "552", OrderDate = new DateTime(2024, 3, 1), PlannedPickupDate = new DateTime(2024, 3, 10, 9, 0, 0), PickupDate = new DateTime(2024, 3, 12) },
-                new Assignment { Id = "B", PostalNo = "7049", OrderDate = new DateTime(2024, 3, 3), PlannedPickupDate = new DateTime(2024, 3, 10, 13, 0, 0) },
+                new Assignment { Id = "B", PostalNo = "5003", OrderDate = new DateTime(2024, 3, 3), PlannedPickupDate = new DateTime(2024, 3, 10, 13, 0, 0) },
                 new Assignment { Id = "C", PostalNo = "475", OrderDate = new DateTime(2024, 3, 2), PickupDate = new DateTime(2024, 3, 11) },
             };
             var model = Screen.Invoke(() => new AssignmentsViewModel { AssignmentStatus = tab, DbAssignments = jobs });

@@ -120,16 +120,15 @@ namespace Pelsalio.Logistics.Apps.PickUp.Services.Shared
             var results = _database.Table<Assignment>();
 
             // compareDate is the start of tomorrow: at 15:30 on 10 March it is 11 March 00:00.
-            // Assigned includes plans up to and including that instant, and Future includes plans
-            // from it onward, so an assignment planned exactly at that midnight appears in both
-            // tabs.
+            // Assigned includes plans before that instant, and Future includes plans from it
+            // onward, so an assignment planned exactly at that midnight appears only in Future.
             var today = DateTime.Now.AddDays(1);
             var compareDate = new DateTime(today.Year, today.Month, today.Day, 0, 0, 0);
 
             switch (assignmentStatus)
             {
                 case TabAssignmentStatusEnum.Assigned:
-                    results = results.Where(a => a.Status == (int)TabAssignmentStatusEnum.Assigned && a.PlannedPickupDate <= compareDate);
+                    results = results.Where(a => a.Status == (int)TabAssignmentStatusEnum.Assigned && a.PlannedPickupDate < compareDate);
                     break;
                 case TabAssignmentStatusEnum.Open:
                     // Open means any status other than Collected or Assigned, with no date limit.

@@ -301,14 +301,14 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
 
                     case SortOrderEnum.PostalNumberAscending:
                         description = AppResources.PostalNumberText;
-                        // Sorting uses the raw PostalNo string, but group keys are padded to four
-                        // characters. For example, "123" is shown as "0123".
-                        sortedEnumerable = DbAssignments.OrderBy(a => a.PostalNo).Take(Settings.MaxAssignments).GroupBy(a => a.PostalNo.PadLeft(4, '0'));
+                        // Sorting and group keys use PostalNo padded to four characters. For
+                        // example, "123" is shown as "0123".
+                        sortedEnumerable = DbAssignments.OrderBy(a => a.PostalNo.PadLeft(4, '0')).Take(Settings.MaxAssignments).GroupBy(a => a.PostalNo.PadLeft(4, '0'));
                         break;
 
                     case SortOrderEnum.PostalNumberDescending:
                         description = AppResources.PostalNumberText;
-                        sortedEnumerable = DbAssignments.OrderByDescending(a => a.PostalNo).Take(Settings.MaxAssignments).GroupBy(a => a.PostalNo.PadLeft(4, '0'));
+                        sortedEnumerable = DbAssignments.OrderByDescending(a => a.PostalNo.PadLeft(4, '0')).Take(Settings.MaxAssignments).GroupBy(a => a.PostalNo.PadLeft(4, '0'));
                         break;
 
                     case SortOrderEnum.CollectedDateDescending:
