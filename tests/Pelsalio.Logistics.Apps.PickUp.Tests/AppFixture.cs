@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -66,6 +67,16 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
                 }
             }
             throw new InvalidOperationException("PickUpServer did not start");
+        }
+
+        /// <summary>A seed file: the shipped seed with its jobs changed by <paramref name="changeJobs"/>.</summary>
+        public static string Seed(Action<JsonArray> changeJobs)
+        {
+            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "PickUpServer", "seed.json")));
+            changeJobs(seed["assignments"].AsArray());
+            var path = Path.GetTempFileName();
+            File.WriteAllText(path, seed.ToJsonString());
+            return path;
         }
 
         /// <summary>Starts the app as Android does, with nothing stored from an earlier start unless <paramref name="keepSignIn"/>.</summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Pelsalio.Logistics.Apps.PickUp.Helpers.Enums;
 using Pelsalio.Logistics.Apps.PickUp.Models;
@@ -36,22 +34,14 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
         }
 
         /// <summary>The shipped seed without jobs 1002 (today) and 1005 (in a week), with a new job 1009 today.</summary>
-        static string ChangedSeed()
+        static string ChangedSeed() => AppFixture.Seed(jobs =>
         {
-            var dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "Pelsalio.PickUp.sln")))
-                dir = Path.GetDirectoryName(dir);
-            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "stubs", "PickUpServer", "seed.json")));
-            var jobs = seed["assignments"].AsArray();
             jobs.Remove(jobs.First(j => (string)j["id"] == "1005"));
             var job = jobs.First(j => (string)j["id"] == "1002");
             jobs.Remove(job);
             (job["id"], job["storeName"], job["numberOfBins"], job["plannedPickupDate"]["time"]) = ("1009", "Meny Torshov", 6, "11:00");
             jobs.Add(job);
-            var path = Path.GetTempFileName();
-            File.WriteAllText(path, seed.ToJsonString());
-            return path;
-        }
+        });
 
         /// <summary>The app started once, in English, for the tests that call its classes.</summary>
         void StartedInEnglish()

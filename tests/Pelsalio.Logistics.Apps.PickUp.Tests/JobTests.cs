@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using BarcodeScanner.Mobile.XamarinForms;
 using Pelsalio.Logistics.Apps.PickUp.Models;
@@ -46,18 +45,24 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
         protected static Task<Assignment> Local(string id) => PickUp.App.Database.GetAssignmentAsync(id);
 
         /// <summary>A seed file: the shipped seed without the jobs given.</summary>
-        protected static string Seed(params string[] without)
+        protected static string Seed(params string[] without) => AppFixture.Seed(jobs =>
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "Pelsalio.PickUp.sln")))
-                dir = dir.Parent;
-            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(dir.FullName, "stubs", "PickUpServer", "seed.json")));
-            var jobs = seed["assignments"].AsArray();
             foreach (var job in jobs.Where(j => without.Contains((string)j["id"])).ToList())
                 jobs.Remove(job);
-            var path = Path.GetTempFileName();
-            File.WriteAllText(path, seed.ToJsonString());
-            return path;
+        });
+
+        /// <summary>Scans a bin on Kiwi Sagene's job 1003, then restarts the server without the jobs given and the app signed in.</summary>
+        protected void ScanKiwiThenRestartWithout(params string[] removed)
+        {
+            ServerChanged = true;
+            _app.LogIn();
+            Tap("Kiwi Sagene");
+            Tap("Scan");
+            Screen.Do("scan 7090001234567");
+            Tap("CloseCommand");
+
+            _app.StartServer(Seed(removed));
+            _app.StartApp(keepSignIn: true);
         }
 
         /// <summary>The job's barcodes as the server has them (JSON), asked with the app's token.</summary>
@@ -260,15 +265,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
         [Fact]
         public async Task ScansOfAJobTheServerNoLongerHasMoveToAnotherJobOfTheStore()
         {
-            ServerChanged = true;
-            _app.LogIn();
-            Tap("Kiwi Sagene");
-            Tap("Scan");
-            Screen.Do("scan 7090001234567");
-            Tap("CloseCommand");
-
-            _app.StartServer(Seed("1003"));
-            _app.StartApp(keepSignIn: true);
+            ScanKiwiThenRestartWithout("1003");
             Tap("Kiwi Sagene");
             Tap("Choose assignment");
             Tap("Kiwi Sagene");
@@ -283,15 +280,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
         [InlineData("1003 1004", "There are no other assignments for this pickup location.", "Choose assignment", "OK")]
         public async Task CancellingTheMoveOrAStoreWithNoOtherJobsRemovesTheJob(string removed, string shown, params string[] answers)
         {
-            ServerChanged = true;
-            _app.LogIn();
-            Tap("Kiwi Sagene");
-            Tap("Scan");
-            Screen.Do("scan 7090001234567");
-            Tap("CloseCommand");
-
-            _app.StartServer(Seed(removed.Split(' ')));
-            _app.StartApp(keepSignIn: true);
+            ScanKiwiThenRestartWithout(removed.Split(' '));
             Assert.Contains("Do you want to move the scanned barcodes", Tap("Kiwi Sagene"));
             var screens = answers.Select(Tap).ToList();
             Assert.Contains(shown, string.Join("\n", screens));
