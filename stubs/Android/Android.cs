@@ -233,6 +233,10 @@ namespace Android.Media
         public void Reset()
         {
         }
+
+        public void Release()
+        {
+        }
     }
 }
 

@@ -29,10 +29,12 @@ namespace Pelsalio.Logistics.Apps.PickUp.Droid.Services.Sounds
                     extension = 2131623936;
                 }
 
-                // The previous player is reset before a new one replaces it on every call.
+                // The previous player is reset and released before a new one replaces it on every
+                // call, so no native player is left behind.
                 if (_mediaPlayer != null)
                 {
                     _mediaPlayer.Reset();
+                    _mediaPlayer.Release();
                 }
 
                 _mediaPlayer = MediaPlayer.Create(Application.Context, extension);
