@@ -152,8 +152,9 @@ namespace Xamarin.Forms.Platform.Android
             _subscribed = true;
             MessagingCenter.Subscribe<Page, AlertArguments>(Dialogs, Page.AlertSignalName, (_, a) =>
                 Dialogs.Add(new Dialog("alert", a.Title, a.Message, new[] { a.Accept, a.Cancel }, a.Cancel, b => a.SetResult(b != a.Cancel))));
+            // Dismissed with back, an action sheet answers null, as Android's does when tapped outside.
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(Dialogs, Page.ActionSheetSignalName, (_, a) =>
-                Dialogs.Add(new Dialog("choose", a.Title, null, new[] { a.Destruction }.Concat(a.Buttons).Concat(new[] { a.Cancel }), a.Cancel, a.SetResult)));
+                Dialogs.Add(new Dialog("choose", a.Title, null, new[] { a.Destruction }.Concat(a.Buttons).Concat(new[] { a.Cancel }), null, a.SetResult)));
             MessagingCenter.Subscribe<Page, AlertArguments>(Snacks, "SnackBar", (_, a) =>
                 Snacks.Add(new Dialog("snack", null, a.Message, new[] { a.Accept }, null, _ => a.SetResult(true))));
             MessagingCenter.Subscribe<Page, bool>(Popups, "Popup", (p, shown) => { if (shown) Popups.Add(p); else Popups.Remove(p); });

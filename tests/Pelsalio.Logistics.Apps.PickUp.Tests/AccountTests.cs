@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -54,6 +58,33 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
             screen = _app.LogIn(Driver, "Passord1?");
             Assert.StartsWith("== //LoginPage", screen);
             Assert.Contains("Wrong username or password.", screen);
+
+            // A server error with a JSON body is shown as an error, not taken as a token that wipes the jobs.
+            _app.LogIn();
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
+            free.Stop();
+            using var server = new HttpListener { Prefixes = { url } };
+            server.Start();
+            _ = Task.Run(async () =>
+            {
+                var context = await server.GetContextAsync();
+                context.Response.StatusCode = 500;
+                context.Response.Close(Encoding.UTF8.GetBytes("{\"title\":\"Internal Server Error\",\"status\":500}"), false);
+            });
+            Preferences.Set("ApiUrl", url);
+            try
+            {
+                screen = _app.LogIn();
+            }
+            finally
+            {
+                Preferences.Set("ApiUrl", _app.Url);
+            }
+            Assert.StartsWith("== //LoginPage", screen);
+            Assert.Contains("Something went wrong.", screen);
+            Assert.NotNull(PickUp.App.Database.GetAssignmentAsync("1001").Result);
         }
 
         [Fact]
@@ -278,10 +309,11 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
             _app.LogIn();
             try
             {
-                // Every page's view model that listens gives its own notice; n is how many.
+                // One notice, however many view models were made; n is how many.
                 Assert.Contains("snack: No Internet", Screen.Do("net off"));
                 Screen.Do("net on");
                 var n = RetryUntilClear();
+                Assert.Equal(1, n);
 
                 Screen.Do("net off");
                 for (var i = 0; i < n; i++)

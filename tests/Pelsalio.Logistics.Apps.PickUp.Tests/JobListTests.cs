@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Pelsalio.Logistics.Apps.PickUp.Helpers.Enums;
@@ -82,6 +83,20 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
             Assert.Contains($"Postal code: 0475\n  - [3] tap: {Kiwi} | 0 av 4 skannet\nPostal code: 0552\n  - [4] tap: {Rema}", screen);
             AppFixture.Tap("Sorter");
             Assert.Equal(screen, Screen.Answer("Cancel"));
+            // Dismissed without a choice, the sheet answers null: nothing changes and nothing fails.
+            AppFixture.Tap("Sorter");
+            var errors = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                Assert.Equal(screen, Screen.Do("back"));
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            Assert.Empty(errors.ToString());
 
             AppFixture.Tap("Done");
             AppFixture.Tap("Sorter");
@@ -165,11 +180,13 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
         [InlineData(1, -30, 0, "Assigned")]
         [InlineData(3, 30, 0, "Open")]
         [InlineData(2, 0, 600, "Collected")]
-        public async Task EachTabReadsItsStatusWithinItsPlannedDateLimits(int status, int days, int minutes, string tabs)
+        [InlineData(1, null, 0, "Assigned")]
+        public async Task EachTabReadsItsStatusWithinItsPlannedDateLimits(int status, int? days, int minutes, string tabs)
         {
             StartedInEnglish();
             var db = DependencyService.Get<ILocalDatabaseService>();
-            var job = new Assignment { Id = "issue7", Status = status, OrderDate = DateTime.Today, PlannedPickupDate = DateTime.Today.AddDays(days).AddMinutes(minutes), StoreName = "T", StoreNo = "1", PostalNo = "1", PostalAddress = "T" };
+            // With no planned date, the order date (today) stands for it.
+            var job = new Assignment { Id = "issue7", Status = status, OrderDate = DateTime.Today, PlannedPickupDate = days.HasValue ? DateTime.Today.AddDays(days.Value).AddMinutes(minutes) : null, StoreName = "T", StoreNo = "1", PostalNo = "1", PostalAddress = "T" };
             await db.AddAssignmentAsync(job);
             try
             {

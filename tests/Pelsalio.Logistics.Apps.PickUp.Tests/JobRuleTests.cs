@@ -91,6 +91,14 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
             Assert.Empty(await Barcodes.GetBarcodeRulesAsync("7090000000150"));
             LastDownload("_lastBarcodeRulesDownloadDate", DateTime.Now.AddMinutes(-61));
             Assert.Single(await Barcodes.GetBarcodeRulesAsync("7090000000150"));
+
+            // A server with no rules leaves the stored ones, each still for the codes it matches only.
+            ServerChanged = true;
+            _app.StartServer(AppFixture.Seed(jobs => jobs.Root["barcodeRules"].AsArray().Clear()));
+            _app.LogIn();
+            LastDownload("_lastBarcodeRulesDownloadDate", DateTime.Now.AddMinutes(-61));
+            Assert.Empty(await Barcodes.GetBarcodeRulesAsync("2100000150"));
+            Assert.Single(await Barcodes.GetBarcodeRulesAsync("7090000000150"));
         }
 
         [Fact]

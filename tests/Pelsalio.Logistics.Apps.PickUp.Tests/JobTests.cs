@@ -140,6 +140,20 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
             Assert.Contains("Barcode has already been scanned", screen);
             Assert.Contains("1 / 4", screen);
             Assert.Contains("Invalid barcode", Screen.Do("type 1 1234"));
+
+            // The reader reports a code again before the first report is handled, as the entry's behavior
+            // does (CanExecute, then Execute): it is saved and counted once.
+            var model = Screen.Invoke(() => (AssignmentBarcodeScannerViewModel)Shell.Current.CurrentPage.BindingContext);
+            Screen.Invoke(() =>
+            {
+                model.Barcode = "7090001234574";
+                for (var i = 0; i < 2; i++)
+                    if (model.DetectCommand.CanExecute(null))
+                        model.DetectCommand.Execute(null);
+                return 0;
+            });
+            Screen.WaitIdle();
+            Assert.Contains("2 / 4", Screen.Render());
             Assert.Contains("Scanned successfully", Screen.Do("type 1 7090000000150"));
 
             // On another job: bag 150 lies in the seeded rule's range 100-499, bag 567 does not.

@@ -262,7 +262,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Services.Assignments
 			{
 				if (await Application.Current.MainPage.Navigation.ShowPopupAsync(new ConfirmPopup(AppResources.AssignmentHasBeenDeletedText, AppResources.DoYouWantToMoveBarcodesAndCompleteAnotherAssignmentText, AppResources.ChooseAssignmentText, AppResources.CancelText, "")))
 				{
-					await Shell.Current.GoToAsync($"AssignmentsForStorePage?Id={id}&StoreNo={storeNo}&Comment={comment}");
+					await Shell.Current.GoToAsync($"AssignmentsForStorePage?Id={id}&StoreNo={storeNo}&Comment={Uri.EscapeDataString(comment ?? "")}");
 				}
 				else
 				{

@@ -128,10 +128,10 @@ namespace Pelsalio.Logistics.Apps.PickUp.Services.Assignments
 
 				_lastBarcodeRulesDownloadDate = DateTime.Now;
 
-				// When the server returns no rules, the stored rules come back unfiltered.
+				// When the server returns no rules, the stored rules that match the barcode come back.
 				if (barcodeRules.Any() != true)
 				{
-					return await _localDatabaseService.GetAllBarcodeRulesAsync();
+					return GetFilteredBarcodeRules(barcode, await _localDatabaseService.GetAllBarcodeRulesAsync());
 				}
 
 				await _localDatabaseService.AddBarcodeRulesAsync(barcodeRules);

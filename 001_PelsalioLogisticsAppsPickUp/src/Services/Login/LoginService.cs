@@ -29,11 +29,13 @@ namespace Pelsalio.Logistics.Apps.PickUp.Services.Login
 				var response = await _httpClient.PostAsync($"/api/jwt", content);
 
 				// 401 and 400 mean rejected credentials, so they return null without showing an
-				// error; other failure codes fall through to deserialization.
+				// error; other failure codes throw and are shown as an error below.
 				if (response == null || response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.BadRequest)
 				{
 					return null;
 				}
+
+				response.EnsureSuccessStatusCode();
 
 				var result = await response.Content.ReadAsStringAsync();
 

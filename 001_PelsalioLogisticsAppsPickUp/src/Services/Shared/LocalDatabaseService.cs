@@ -162,10 +162,9 @@ namespace Pelsalio.Logistics.Apps.PickUp.Services.Shared
 
             if (assignmentInDb == null)
             {
-                // New rows get PickupDate defaulted from OrderDate. Existing rows instead get
-                // PlannedPickupDate defaulted, so the date filters above do not meet a null
-                // planned date on updated rows.
-                assignment.PickupDate = assignment.PickupDate ?? assignment.OrderDate;
+                // New rows, like updated ones, get PlannedPickupDate defaulted from OrderDate, so
+                // the date filters above do not meet a null planned date.
+                assignment.PlannedPickupDate = assignment.PlannedPickupDate ?? assignment.OrderDate;
 
                 return await _database.InsertAsync(assignment);
             }

@@ -122,7 +122,9 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
 
         public AssignmentBarcodeScannerViewModel()
         {
-            DetectCommand = new AsyncCommand(OnDetectedCommand);
+            // Multiple executions are off, so a code reported again while its detection still
+            // runs is not saved and counted twice.
+            DetectCommand = new AsyncCommand(OnDetectedCommand, allowsMultipleExecutions: false);
             LoadItemsCommand = new AsyncCommand(OnLoadItemsCommand);
             DeleteBarcodeCommand = new AsyncCommand<string>(OnDeleteBarcodeCommand);
 

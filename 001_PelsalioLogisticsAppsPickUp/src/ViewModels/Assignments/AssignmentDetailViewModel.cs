@@ -185,12 +185,12 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
         {
             // Scan page receives the current counts so it can show progress, e.g. 3 of 10 bins,
             // without reloading.
-            await Shell.Current.GoToAsync($"{nameof(AssignmentScanPage)}?{nameof(AssignmentScanViewModel.Id)}={Id}&{nameof(AssignmentScanViewModel.StoreName)}={Name}&{nameof(NumberOfBinsScanned)}={NumberOfBinsScanned}&{nameof(NumberOfBins)}={NumberOfBins}");
+            await Shell.Current.GoToAsync($"{nameof(AssignmentScanPage)}?{nameof(AssignmentScanViewModel.Id)}={Id}&{nameof(AssignmentScanViewModel.StoreName)}={Uri.EscapeDataString(Name)}&{nameof(NumberOfBinsScanned)}={NumberOfBinsScanned}&{nameof(NumberOfBins)}={NumberOfBins}");
         }
 
         async Task OnScannerCommand()
         {
-            await Shell.Current.GoToAsync($"{nameof(AssignmentBarcodeScannerPage)}?{nameof(AssignmentScanViewModel.Id)}={Id}&{nameof(AssignmentScanViewModel.StoreName)}={Name}&{nameof(NumberOfBinsScanned)}={NumberOfBinsScanned}&{nameof(NumberOfBins)}={NumberOfBins}");
+            await Shell.Current.GoToAsync($"{nameof(AssignmentBarcodeScannerPage)}?{nameof(AssignmentScanViewModel.Id)}={Id}&{nameof(AssignmentScanViewModel.StoreName)}={Uri.EscapeDataString(Name)}&{nameof(NumberOfBinsScanned)}={NumberOfBinsScanned}&{nameof(NumberOfBins)}={NumberOfBins}");
         }
 
         async Task OnAddBagsWithoutBarcodeCommand()

@@ -157,8 +157,9 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
 
                     await Shell.Current.GoToAsync($"///{nameof(OpenAssignmentsPage)}");
 
-                    // The return skips the final state and busy reset, so IsBusy stays true and
-                    // both commands stay disabled on this path.
+                    // The return skips the final resets below, so they are made here.
+                    CurrentState = LayoutState.None;
+                    IsBusy = false;
                     return;
                 }
 
@@ -189,7 +190,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
             }
 
             // This runs after both success and a caught error, so the screen always leaves the
-            // loading state, except on the early return above.
+            // loading state; the early return above does the same.
             CurrentState = LayoutState.None;
 
             IsBusy = false;

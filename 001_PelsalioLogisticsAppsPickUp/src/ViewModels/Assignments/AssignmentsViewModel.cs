@@ -213,9 +213,9 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
                         { await App.Database.DeleteAssignmentAsync(assignment.Id); }
                     }
 
-                    // DbAssignments is reloaded so callers that group next see the inserted,
-                    // updated and removed rows.
-                    await GetAssignmentsFromDatabase();
+                    // DbAssignments is reloaded, with the user's filter, so callers that group
+                    // next see the inserted, updated and removed rows.
+                    await GetAssignmentsFromDatabase(Filter);
                 }
             }
             catch (Exception exception)
@@ -230,7 +230,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
             if (arg is null)
             { return; }
 
-            await Shell.Current.GoToAsync($"AssignmentDetailPage?Id={arg.Id}&Name={arg.Name}");
+            await Shell.Current.GoToAsync($"AssignmentDetailPage?Id={arg.Id}&Name={Uri.EscapeDataString(arg.Name)}");
         }
 
         public async Task ChangeSortOrder()
@@ -263,8 +263,9 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Assignments
                 { AppResources.PostalNumberDescendingText, SortOrderEnum.PostalNumberDescending },
             };
 
-            // Cancel, or any text not in the map, leaves the current grouping unchanged.
-            if (sortOrders.ContainsKey(selection))
+            // Cancel, a dismissed sheet (null) or any text not in the map leaves the current
+            // grouping unchanged.
+            if (selection != null && sortOrders.ContainsKey(selection))
             { await GroupAssignments(sortOrders[selection]); }
         }
 

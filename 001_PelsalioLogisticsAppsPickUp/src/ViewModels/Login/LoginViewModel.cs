@@ -152,7 +152,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Login
 
         private async void OnForgotPasswordClicked(object obj)
         {
-            await Shell.Current.GoToAsync($"ForgotPasswordPage?Username={Username}");
+            await Shell.Current.GoToAsync($"ForgotPasswordPage?Username={System.Uri.EscapeDataString(Username)}");
         }
 
         private bool IsValid()

@@ -80,9 +80,9 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Profile
 
             IsBusy = true;
 
-            // _internalUser is set only by loading; sending before loading, or after GetAsync
-            // returned null, throws here.
-            var isRequestSent = await _userService.SendFriendRequestAsync(_internalUser.UserId, SelectedTransporterId);
+            // _internalUser is set only by loading; before loading, or after GetAsync returned
+            // null, nothing is sent.
+            var isRequestSent = _internalUser != null && await _userService.SendFriendRequestAsync(_internalUser.UserId, SelectedTransporterId);
 
             if (isRequestSent)
             {
@@ -107,8 +107,8 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Profile
            
             _internalTransporters = await _transporterService.GetAllAsync();
 
-            // Names are appended without clearing, so a second completed load lists each
-            // transporter twice.
+            // The list is cleared first, so a second completed load lists each transporter once.
+            Transporters.Clear();
             foreach (var transporter in _internalTransporters)
             {
                 Transporters.Add(transporter.Name);

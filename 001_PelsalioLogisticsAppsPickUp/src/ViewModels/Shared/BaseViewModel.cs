@@ -18,10 +18,14 @@ namespace Pelsalio.Logistics.Apps.PickUp.ViewModels.Shared
     {
 		private bool isBusy;
 		private string title = string.Empty;
+		private static BaseViewModel listening;
 		public BaseViewModel() : base()
 		{
-			// Every instance, popups included, listens for connectivity changes and may show the
-			// offline prompt.
+			// Only the newest instance, popups included, listens for connectivity changes, so the
+			// offline prompt shows once and the static event keeps no older instance alive.
+			if (listening != null)
+				Connectivity.ConnectivityChanged -= listening.Connectivity_ConnectivityChanged;
+			listening = this;
 			Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 		}
 
