@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -61,10 +60,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
 
             // A server error with a JSON body is shown as an error, not taken as a token that wipes the jobs.
             _app.LogIn();
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
-            free.Stop();
+            var url = FreeUrl() + "/";
             using var server = new HttpListener { Prefixes = { url } };
             server.Start();
             _ = Task.Run(async () =>

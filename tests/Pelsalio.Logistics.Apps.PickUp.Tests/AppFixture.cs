@@ -27,10 +27,7 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
         public AppFixture()
         {
             Environment.SetEnvironmentVariable("PICKUP_DATA", Directory.CreateTempSubdirectory("pickup-tests").FullName);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
+            Url = FreeUrl();
             Xamarin.Essentials.Preferences.Set("ApiUrl", Url);
             StartServer();
         }
@@ -69,7 +66,17 @@ namespace Pelsalio.Logistics.Apps.PickUp.Tests
             throw new InvalidOperationException("PickUpServer did not start");
         }
 
-        /// <summary>A seed file: the shipped seed with its jobs changed by <paramref name="changeJobs"/>.</summary>
+        /// <summary>An http address on a loopback port that nothing listens on.</summary>
+        public static string FreeUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+            listener.Stop();
+            return url;
+        }
+
+        /// <summary>A seed file: the shipped seed with its jobs changed by <paramref name="changeJobs"/> (their Root is the whole seed).</summary>
         public static string Seed(Action<JsonArray> changeJobs)
         {
             var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "PickUpServer", "seed.json")));
